@@ -66,7 +66,7 @@ namespace WechatTest
             {
                 if (requesturl.IndexOf("&", requesturl.IndexOf(param) + param.Length) > 0)
                 {
-                    requesturl2 = requesturl.Substring(0, requesturl.IndexOf(param) - 1) + requesturl.Substring(requesturl.IndexOf("&", requesturl.IndexOf(param) + param.Length) + 1);
+                    requesturl2 = requesturl.Substring(0, requesturl.IndexOf(param)) + requesturl.Substring(requesturl.IndexOf("&", requesturl.IndexOf(param) + param.Length) + 1);
                 }
                 else
                 {

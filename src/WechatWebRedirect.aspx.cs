@@ -28,12 +28,12 @@ namespace WechatTest
             string code = Request.QueryString["code"];
             string result;
             // Swaps the code from the sign-in redirect for a per-user token and openid.
-            result = WebHelper.RequestByGet("https://api.weixin.qq.com/sns/oauth2/access_token?appid=" + appid + "&secret=" + secret + "&code=" + HttpUtility.UrlEncode(code) + "&grant_type=authorization_code");
+            result = WebHelper.RequestByGet(WeixinHelper.ApiUrl + "/sns/oauth2/access_token?appid=" + appid + "&secret=" + secret + "&code=" + HttpUtility.UrlEncode(code) + "&grant_type=authorization_code");
             string accessToken = JSONHelper.GetJsonValue(result, "access_token");
             string refreshToken = JSONHelper.GetJsonValue(result, "refresh_token");
             string openID = JSONHelper.GetJsonValue(result, "openid");
             // Uses the cached app token, not the per-user token, to look up the follower.
-            result = WebHelper.RequestByGet("https://api.weixin.qq.com/cgi-bin/user/info?access_token=" + accesstoken + "&openid=" + HttpUtility.UrlEncode(openID) + "&lang=zh_CN");
+            result = WebHelper.RequestByGet(WeixinHelper.ApiUrl + "/cgi-bin/user/info?access_token=" + accesstoken + "&openid=" + HttpUtility.UrlEncode(openID) + "&lang=zh_CN");
             string subscribe = JSONHelper.GetJsonValue(result, "subscribe");
             // subscribe is "1" only for followers; any other value, including an empty one from a
             // failed lookup, falls through to the not-following branch.

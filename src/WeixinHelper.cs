@@ -12,12 +12,17 @@ namespace WechatTest
     public class WeixinHelper
     {
         /// <summary>
+        /// 微信接口地址, the appSettings key ApiUrl (https://api.weixin.qq.com for the real service)
+        /// </summary>
+        public static string ApiUrl = ConfigurationManager.AppSettings["ApiUrl"];
+
+        /// <summary>
         /// 获取AccessToken  2小时
         /// </summary>
         public static string GetAccess_Token(string appid, string appsecret)
         {
             // The token returned this way is cached by the caller for two hours.
-            string result = WebHelper.RequestByGet("https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret);
+            string result = WebHelper.RequestByGet(ApiUrl + "/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret);
             return JSONHelper.GetJsonValue(result, "access_token");
         }
 
@@ -56,14 +61,14 @@ namespace WechatTest
             // Returns "media_id created_at" joined by a space, or null when the download or upload
             // throws.
             string result = "";
-            string url = "https://api.weixin.qq.com/cgi-bin/media/upload?access_token=" + accesstoken + "&type=" + type;
-            //情况：给定一个本机的文件地址,就不需要重现下载了
-            if (!File.Exists(resourceUrl))
-            {
-                resourceUrl = GetLocalFileName(resourceUrl);
-            }
+            string url = ApiUrl + "/cgi-bin/media/upload?access_token=" + accesstoken + "&type=" + type;
             try
             {
+                //情况：给定一个本机的文件地址,就不需要重现下载了
+                if (!File.Exists(resourceUrl))
+                {
+                    resourceUrl = GetLocalFileName(resourceUrl);
+                }
                 using (WebClient client = new WebClient())
                 {
                     client.Credentials = CredentialCache.DefaultCredentials;
@@ -104,7 +109,7 @@ namespace WechatTest
         public static string UploadNewMaterial(string accesstoken, string data)
         {
             // data is posted unchanged, so the caller must supply the serialized article list.
-            return WebHelper.RequestByPost("https://api.weixin.qq.com/cgi-bin/media/uploadnews?access_token=" + accesstoken, data);
+            return WebHelper.RequestByPost(ApiUrl + "/cgi-bin/media/uploadnews?access_token=" + accesstoken, data);
         }
 
         #endregion
@@ -117,7 +122,7 @@ namespace WechatTest
         /// </summary>
         public static string Send2All(string accesstoken, string data)
         {
-            return WebHelper.RequestByPost("https://api.weixin.qq.com/cgi-bin/message/mass/sendall?access_token=" + accesstoken, data);
+            return WebHelper.RequestByPost(ApiUrl + "/cgi-bin/message/mass/sendall?access_token=" + accesstoken, data);
         }
 
         /// <summary>
@@ -125,7 +130,7 @@ namespace WechatTest
         /// </summary>
         public static string MessagePreview(string accesstoken, string data)
         {
-            return WebHelper.RequestByPost("https://api.weixin.qq.com/cgi-bin/message/mass/preview?access_token=" + accesstoken, data);
+            return WebHelper.RequestByPost(ApiUrl + "/cgi-bin/message/mass/preview?access_token=" + accesstoken, data);
         }
         #endregion
     }

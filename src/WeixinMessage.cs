@@ -9,8 +9,8 @@ namespace WechatTest
         public WeixinMessageNews mpnews;
 
         /// <summary>
-        /// Private, so this value is not a public field of the object.
+        /// Defaults to the mpnews message type.
         /// </summary>
-        private string msgtype = "mpnews";
+        public string msgtype = "mpnews";
     }
 }
