@@ -34,11 +34,16 @@ for port in 8081 9000 8080; do
     done
 done
 
+# The first request starts the application and compiles the page.
+python3 -c "import urllib.request; urllib.request.urlopen('http://127.0.0.1:8080/WechatWebRedirect.aspx')"
+
 if [ "$1" = test ]; then
-    packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
-    # One test class at a time: Mono's ConfigurationManager can hand empty settings to threads
-    # that first read it at once.
-    mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/WechatTest.Tests.dll -parallel none
+    # Outside the default application domain, Mono's System.Web, once loaded, reads settings from
+    # machine.config alone: the runner runs in the default domain, with the tests' App.config.
+    runner=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48
+    cp "$runner"/xunit.console.exe "$runner"/xunit.runner.*.dll tests/bin/
+    cp tests/bin/WechatTest.Tests.dll.config tests/bin/xunit.console.exe.config
+    mono tests/bin/xunit.console.exe tests/bin/WechatTest.Tests.dll -noappdomain
 else
     echo "Serving http://127.0.0.1:8080/WechatWebRedirect.aspx; Ctrl-C stops it."
     wait
