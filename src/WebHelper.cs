@@ -91,11 +91,18 @@ namespace WechatTest
                 // Two-second timeout; a timeout surfaces as WebException and so returns false, as
                 // does any non-2xx status.
                 httpWebRequest.Timeout = 2000;  //2 seconds  
-                var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                return httpWebResponse.StatusCode == HttpStatusCode.OK;
+                using (var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                    return httpWebResponse.StatusCode == HttpStatusCode.OK;
+                }
             }
-            catch (WebException)
+            catch (WebException e)
             {
+                // A non-2xx status carries its response in the exception; it is closed as well.
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }
                 return false;
             }
         }
@@ -149,23 +156,33 @@ namespace WechatTest
         /// </summary>  
         private static string _WebResponseGet(HttpWebRequest webRequest)
         {
+            WebResponse response = null;
             StreamReader responseReader = null;
             string responseData = "";
             try
             {
-                responseReader = new StreamReader(webRequest.GetResponse().GetResponseStream());
+                response = webRequest.GetResponse();
+                responseReader = new StreamReader(response.GetResponseStream());
                 responseData = responseReader.ReadToEnd();
             }
-            catch
+            catch (WebException e)
             {
+                // An error status carries its response in the exception.
+                response = e.Response;
                 throw;
             }
             finally
             {
-                // Calls GetResponse again to close the stream; if the first call threw, this one
-                // can throw as well and hide the first error.
-                webRequest.GetResponse().GetResponseStream().Close();
-                responseReader.Close();
+                // Closes the response and its stream; when GetResponse threw there is no reader, and
+                // the caller sees the first error.
+                if (response != null)
+                {
+                    response.Close();
+                }
+                if (responseReader != null)
+                {
+                    responseReader.Close();
+                }
                 responseReader = null;
             }
 

@@ -93,9 +93,11 @@ namespace WechatTest
             string result = "";
             using (WebClient client = new WebClient())
             {
-                // The tick count in hex is put before the URL's last path segment so repeated
-                // downloads do not overwrite each other. ImagePath must end in a separator.
-                result = System.Configuration.ConfigurationManager.AppSettings["ImagePath"] + DateTime.Now.Ticks.ToString("x") + resourceUrl.Substring(resourceUrl.LastIndexOf("/") + 1);
+                // The tick count in hex is put before the URL's last path segment, without its query
+                // string, so repeated downloads do not overwrite each other. ImagePath must end in a
+                // separator.
+                string path = resourceUrl.Split('?')[0];
+                result = System.Configuration.ConfigurationManager.AppSettings["ImagePath"] + DateTime.Now.Ticks.ToString("x") + path.Substring(path.LastIndexOf("/") + 1);
                 client.DownloadFile(resourceUrl, result);
             }
             return result;
