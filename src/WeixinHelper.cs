@@ -45,7 +45,7 @@ namespace WechatTest
             DateTime dtStart = new DateTime(1970, 1, 1);
             // Adds 28800 seconds (eight hours) to get UTC+8 local time; one second is 10,000,000
             // ticks. For example, 0 gives 1970-01-01 08:00.
-            return dtStart.AddTicks((time + 28800) * 10000000);
+            return dtStart.AddTicks((time + 28800) * TimeSpan.TicksPerSecond);
         }
 
         #region 微信素材
@@ -97,7 +97,7 @@ namespace WechatTest
                 // string, so repeated downloads do not overwrite each other. ImagePath must end in a
                 // separator.
                 string path = resourceUrl.Split('?')[0];
-                result = System.Configuration.ConfigurationManager.AppSettings["ImagePath"] + DateTime.Now.Ticks.ToString("x") + path.Substring(path.LastIndexOf("/") + 1);
+                result = ConfigurationManager.AppSettings["ImagePath"] + DateTime.Now.Ticks.ToString("x") + path.Substring(path.LastIndexOf("/") + 1);
                 client.DownloadFile(resourceUrl, result);
             }
             return result;
