@@ -14,10 +14,8 @@ namespace WechatTest
         /// </summary>
         public static ReturnType GetParam<ReturnType>(HttpRequest request, string paramName)
         {
-            object param = null;
-
             // 首先检测 POST 请求
-            param = request.Form[paramName];
+            object param = request.Form[paramName];
 
             // 检测 GET 请求
             if (param == null)
@@ -116,12 +114,8 @@ namespace WechatTest
         /// <returns>返回字符串</returns>  
         private static string _WebRequest(string method, string url, string postData)
         {
-            HttpWebRequest webRequest = null;
-            StreamWriter requestWriter = null;
-            string responseData = "";
-
-            webRequest = WebRequest.Create(url) as HttpWebRequest;
-            webRequest.Method = method.ToString();
+            HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
+            webRequest.Method = method;
             // Turns off the Expect: 100-continue handshake, so the POST body goes out without
             // waiting for an interim reply.
             webRequest.ServicePoint.Expect100Continue = false;
@@ -131,7 +125,7 @@ namespace WechatTest
                 // The body is labelled form-encoded even when JSON is sent through RequestByPost.
                 webRequest.ContentType = "application/x-www-form-urlencoded";
 
-                requestWriter = new StreamWriter(webRequest.GetRequestStream());
+                StreamWriter requestWriter = new StreamWriter(webRequest.GetRequestStream());
                 try
                 {
                     requestWriter.Write(postData);
@@ -143,12 +137,9 @@ namespace WechatTest
                 finally
                 {
                     requestWriter.Close();
-                    requestWriter = null;
                 }
             }
-            responseData = _WebResponseGet(webRequest);
-            webRequest = null;
-            return responseData;
+            return _WebResponseGet(webRequest);
         }
 
         /// <summary>  
@@ -183,7 +174,6 @@ namespace WechatTest
                 {
                     responseReader.Close();
                 }
-                responseReader = null;
             }
 
             return responseData;
@@ -210,8 +200,7 @@ namespace WechatTest
 
         public static FileStream GetFileStream(string url)
         {
-            FileStream fs = new FileStream(url, FileMode.Open);
-            return fs;
+            return new FileStream(url, FileMode.Open);
         }
     }
 }
