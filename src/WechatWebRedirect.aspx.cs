@@ -28,7 +28,7 @@ namespace WechatTest
             string code = Request.QueryString["code"];
             // Swaps the code from the sign-in redirect for a per-user token and openid.
             string result = WebHelper.RequestByGet(WeixinHelper.ApiUrl + "/sns/oauth2/access_token?appid=" + appid + "&secret=" + secret + "&code=" + HttpUtility.UrlEncode(code) + "&grant_type=authorization_code");
-            string accessToken = JSONHelper.GetJsonValue(result, "access_token");
+            string userAccessToken = JSONHelper.GetJsonValue(result, "access_token");
             string refreshToken = JSONHelper.GetJsonValue(result, "refresh_token");
             string openID = JSONHelper.GetJsonValue(result, "openid");
             // Uses the cached app token, not the per-user token, to look up the follower.
